@@ -251,9 +251,9 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
                 {
                     System.Diagnostics.Process objProcess = new System.Diagnostics.Process();
                     objProcess.StartInfo.FileName = regVal.ToString() + "\\MAPINFOW.EXE";
-                    // The path is added without quotes, so a path containing spaces arrives as
-                    // several arguments.
-                    objProcess.StartInfo.Arguments = "-noexec " + tabFilePath;
+                    // The path is quoted, as in OpenTable, so a path containing spaces arrives as
+                    // one argument.
+                    objProcess.StartInfo.Arguments = "-noexec \"" + tabFilePath + "\"";
                     objProcess.StartInfo.UseShellExecute = true;
                     objProcess.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
                     objProcess.Start();
