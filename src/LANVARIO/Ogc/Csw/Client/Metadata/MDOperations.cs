@@ -583,9 +583,9 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             ShellClass shell = new ShellClass();
             Folder folder = shell.NameSpace(Path.GetDirectoryName(strFilePath));
             FolderItem folderItem = folder.ParseName(Path.GetFileName(strFilePath));
-            folder.GetDetailsOf(folderItem, 9);
+            string strAuthor = folder.GetDetailsOf(folderItem, 9);
             shell = null;
-            return strFilePath;
+            return strAuthor;
 
         }
 
