@@ -66,11 +66,12 @@ namespace MapInfo
         }
 
         /// <summary>
-        /// Evaluates a MapBasic expression; numbers come back in the current culture.
+        /// Evaluates a MapBasic expression; numbers come back with a period as decimal separator,
+        /// whatever the culture.
         /// </summary>
         public string Eval(string expression)
         {
-            return Convert.ToString(Evaluate(expression), CultureInfo.CurrentCulture);
+            return Convert.ToString(Evaluate(expression), CultureInfo.InvariantCulture);
         }
 
         #region << helping functions>>

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace LANVARIO.Ogc.Csw.Client.Metadata
 {
@@ -56,14 +57,15 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
         #endregion
 
         /// <summary>
-        /// creates an instance of Extent class.
+        /// creates an instance of Extent class. MapInfo gives the numbers with a period as decimal
+        /// separator, whatever the culture.
         /// </summary>
         public Extent(string MaxX,string MaxY,string MinX,string MinY)
         {
-            maxX = Convert.ToDouble(MaxX);
-            maxY = Convert.ToDouble(MaxY);
-            minX = Convert.ToDouble(MinX);
-            minY = Convert.ToDouble(MinY);
+            maxX = Convert.ToDouble(MaxX, CultureInfo.InvariantCulture);
+            maxY = Convert.ToDouble(MaxY, CultureInfo.InvariantCulture);
+            minX = Convert.ToDouble(MinX, CultureInfo.InvariantCulture);
+            minY = Convert.ToDouble(MinY, CultureInfo.InvariantCulture);
         }
 
     }
