@@ -19,9 +19,9 @@ namespace MapInfoSingleton
             try
             {
                 
-                // Both the type and the instance must exist; reading RunningMapInfoInstance may
-                // start the application, which also sets the type.
-                if ((MIProSingleton.RunTimeMapInfoTypeObject != null) && (MIProSingleton.RunningMapInfoInstance != null))
+                // Both the instance and the type must exist; reading RunningMapInfoInstance first
+                // may start the application, which also sets the type.
+                if ((MIProSingleton.RunningMapInfoInstance != null) && (MIProSingleton.RunTimeMapInfoTypeObject != null))
                 {
                     // InvokeMember goes through late binding, so a wrong member name or arguments
                     // only fail at run time. A non-string result turns into null.
@@ -62,7 +62,7 @@ namespace MapInfoSingleton
             try
             {
                 
-                if ((MIProSingleton.RunTimeMapInfoTypeObject != null) && (MIProSingleton.RunningMapInfoInstance != null))
+                if ((MIProSingleton.RunningMapInfoInstance != null) && (MIProSingleton.RunTimeMapInfoTypeObject != null))
                 {
                     MIProSingleton.RunTimeMapInfoTypeObject.InvokeMember("Do",
                             BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic
