@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using LANVARIO.Ogc.Csw.Client.Metadata;
 using MapInfoSingleton;
 using Microsoft.Win32;
@@ -35,6 +37,7 @@ namespace LANVARIO.Tests
             Assert.True(m_mdOperations.IsTableMappable(1));
             Assert.Equal("CoordSys Earth Projection 1, 104", m_mdOperations.TableInfoCoordSysClause(1));
             Assert.Equal("Longitude / Latitude (WGS 84)", m_mdOperations.TableInfoCoordSysName(1));
+            AssertExtent(m_mdOperations.GetTableExtents("towns"), 10.5, 44.75, 13.5, 47);
             Assert.Null(MDOperations.LastErrMsg);
         }
 
@@ -54,6 +57,16 @@ namespace LANVARIO.Tests
             Assert.Equal(strTowns, m_mdOperations.LayerInfoName(nWindowId, 2));
             AssertExtent(m_mdOperations.GetTableExtents(strWest), 10.5, 45.25, 11.75, 46.5);
             AssertExtent(m_mdOperations.GetWindowExtents(), 10.5, 44.75, 13.5, 47);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                AssertExtent(m_mdOperations.GetWindowExtents(), 10.5, 44.75, 13.5, 47);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             m_mdOperations.MapFromTable(strTowns, false, true);
             Assert.Equal(2, m_mdOperations.NumWindows());
             Assert.Equal(m_mdOperations.WindowID(2), m_mdOperations.FrontWindow());
@@ -79,6 +92,9 @@ namespace LANVARIO.Tests
             m_mdOperations.OpenTable(TestSetup.Towns);
             Assert.True(MIProSingleton.CloseRunningInstance());
             Assert.False(MIProSingleton.CloseRunningInstance());
+            Assert.Equal("0", MapInfoCom.Eval("NumWindows()"));
+            Assert.True(MIProSingleton.CloseRunningInstance());
+            Assert.True(MapInfoCom.Do("Close All"));
             MDOperations mdOperations = new MDOperations();
             Assert.Equal(0, mdOperations.NumWindows());
             Assert.Equal("west", mdOperations.OpenTable(TestSetup.West));
@@ -114,6 +130,18 @@ namespace LANVARIO.Tests
             MDOperations.LastErrMsg = null;
             Assert.Null(m_mdOperations.GetTableExtents(strPlain));
             Assert.Contains("not mappable", MDOperations.LastErrMsg);
+            Assert.True(MIProSingleton.CloseRunningInstance());
+            MDOperations.LastErrMsg = null;
+            Registry.ClassesRoot.DeleteSubKeyTree("MapInfo.Application");
+            try
+            {
+                Assert.False(new MDOperations().IsTableMappable(1));
+                Assert.NotNull(MDOperations.LastErrMsg);
+            }
+            finally
+            {
+                TestSetup.RegisterMapInfo();
+            }
         }
 
         private static void AssertExtent(Extent extent, double dMinX, double dMinY, double dMaxX, double dMaxY)

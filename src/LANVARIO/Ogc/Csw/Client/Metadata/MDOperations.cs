@@ -64,7 +64,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
         /// <summary>
         /// TimeType jumps to 37 and DateTimeType follows it as 38; the values before it run 1 to 8.
         /// </summary>
-        enum ColTypes { CharType = 1, DecimalType, IntegerType, SmallIntType, DateType, LogicalType, GraphicType, FloatType, TimeType = 37, DateTimeType };
+        enum ColTypes { CharType = 1, DecimalType, FloatType, IntegerType, SmallIntType, DateType, LogicalType, GraphicType, TimeType = 37, DateTimeType };
 
 
         /// <summary>
@@ -230,9 +230,9 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                // InnerException is read without a null check. If it is null, this handler throws
-                // NullReferenceException.
-                LastErrMsg = ex.InnerException.Message;
+                // A COM error comes wrapped, so its InnerException holds the message; any other
+                // exception gives its own.
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
         }
 
@@ -245,6 +245,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             bool bRetVal = false;
             RegistryKey regKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\MapInfo\\MapInfo\\Professional");
             object regVal = regKey.GetValue("ProgramDirectory");
+            regKey.Close();
             try
             {
                 if (!string.IsNullOrEmpty(regVal.ToString()))
@@ -262,8 +263,8 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                // Any start failure is swallowed and reported only as false; LastErrMsg is not set
-                // here.
+                // A start failure is reported as false, with its message in LastErrMsg.
+                LastErrMsg = ex.Message;
                 bRetVal = false;
             }
             return bRetVal;
@@ -287,7 +288,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
             return savedTable;
         }
@@ -302,7 +303,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
 
         }
@@ -319,12 +320,12 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
                 // swallowed without a message.
                 if (ex.ErrorCode == -2147023179 || ex.ErrorCode == -2147023174 || ex.ErrorCode == -2147023170)
                 {
-                    LastErrMsg = ex.InnerException.Message;
+                    LastErrMsg = (ex.InnerException ?? ex).Message;
                 }
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
         }
 
@@ -337,7 +338,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
             return strTabCoordSysName;
         }
@@ -351,7 +352,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
             return strTabCoordSysClause;
         }
@@ -365,7 +366,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
                 strTablePath = null;
             }
             return strTablePath;
@@ -383,7 +384,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
             return nFrontWindow;
         }
@@ -399,7 +400,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
             return nNumWindows;
         }
@@ -415,7 +416,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
             return nWinId;
         }
@@ -429,7 +430,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
             return strLayerInfoName;
         }
@@ -454,7 +455,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
             return strLayerInfoType;
         }
@@ -471,7 +472,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
             // Any result other than "T" counts as not mappable.
             return false; // default return 
@@ -494,9 +495,10 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
+                return false;
             }
-            // Always returns true, even when the statement failed; check LastErrMsg instead.
+            // False when the statement failed; LastErrMsg then holds the error.
             return true;
         }
 
@@ -522,7 +524,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
             return extents;
         }
@@ -531,25 +533,19 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
         {
             char cDblQuote = '\"';
             Extent extents = null;
-            string numLayers = string.Empty;
             try
             {
-                // The layer count comes from the front window, not from openTable, so a table with
-                // no map window open returns null.
-                numLayers = MapInfoCom.Eval("MapperInfo(FrontWindow()," + MAPPER_INFO_LAYERS + ")");
-                if (Convert.ToInt32(numLayers) > 0)
-                {
-                    string maxX = MapInfoCom.Eval("TableInfo(" + cDblQuote + openTable + cDblQuote + "," + TAB_INFO_MAXX + ")");
-                    string maxY = MapInfoCom.Eval("TableInfo(" + cDblQuote + openTable + cDblQuote + "," + TAB_INFO_MAXY + ")");
-                    string minX = MapInfoCom.Eval("TableInfo(" + cDblQuote + openTable + cDblQuote + "," + TAB_INFO_MINX + ")");
-                    string minY = MapInfoCom.Eval("TableInfo(" + cDblQuote + openTable + cDblQuote + "," + TAB_INFO_MINY + ")");
-                    extents = new Extent(maxX, maxY, minX, minY);
-
-                }
+                // The extents are the table's own, so no map window is needed; a table that is
+                // not mappable makes MapInfo raise an error.
+                string maxX = MapInfoCom.Eval("TableInfo(" + cDblQuote + openTable + cDblQuote + "," + TAB_INFO_MAXX + ")");
+                string maxY = MapInfoCom.Eval("TableInfo(" + cDblQuote + openTable + cDblQuote + "," + TAB_INFO_MAXY + ")");
+                string minX = MapInfoCom.Eval("TableInfo(" + cDblQuote + openTable + cDblQuote + "," + TAB_INFO_MINX + ")");
+                string minY = MapInfoCom.Eval("TableInfo(" + cDblQuote + openTable + cDblQuote + "," + TAB_INFO_MINY + ")");
+                extents = new Extent(maxX, maxY, minX, minY);
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
             return extents;
         }
@@ -621,7 +617,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
             return strTableType;
         }
@@ -659,7 +655,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             }
             catch (Exception ex)
             {
-                LastErrMsg = ex.InnerException.Message;
+                LastErrMsg = (ex.InnerException ?? ex).Message;
             }
             return nRetValue;
         }
@@ -704,6 +700,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             catch (Exception ex)
             {
                 LastErrMsg = "unknown error while opening corresponding .map/.id/.dat/.ind file missing";
+                return false;
             }
             return true;
         }
