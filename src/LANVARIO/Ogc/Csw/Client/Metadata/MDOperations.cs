@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Microsoft.Win32;
 using MapInfoSingleton;
 using Shell32;
-using LANVARIO.Ogc.Csw.Client.Metadata;
 using System.Management;
 using System.Windows.Forms;
 using System.Diagnostics;
@@ -99,7 +98,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             #region <<IEnumerator & IEnumerable interface/implementation/>>
             public IEnumerator GetEnumerator()
             {
-                return (IEnumerator)this;
+                return this;
             }
 
 
@@ -194,7 +193,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
 
             public IEnumerator GetEnumerator()
             {
-                return (IEnumerator)this;
+                return this;
             }
 
             #endregion
@@ -426,7 +425,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             string strLayerInfoName = string.Empty;
             try
             {
-                strLayerInfoName = MapInfoCom.Eval("LayerInfo(" + windowID + "," + layerNumber + "," + LAYER_INFO_NAME + ")"); ;
+                strLayerInfoName = MapInfoCom.Eval("LayerInfo(" + windowID + "," + layerNumber + "," + LAYER_INFO_NAME + ")");
             }
             catch (Exception ex)
             {
@@ -613,7 +612,7 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             {
 
                 // The name is added without quotes, so it must be a bare table name or number.
-                strTableType = MapInfoCom.Eval("TableInfo(" + strTableName + ", " + (short)TAB_INFO_TYPE + ")"); ;
+                strTableType = MapInfoCom.Eval("TableInfo(" + strTableName + ", " + TAB_INFO_TYPE + ")");
             }
             catch (Exception ex)
             {
@@ -692,12 +691,12 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
                 objIdFile = null;
                 objDatFile = null;
             }
-            catch (FileNotFoundException ex)
+            catch (FileNotFoundException)
             {
                 LastErrMsg = "corresponding .map/.id/.dat/.ind file missing";
                 return false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 LastErrMsg = "unknown error while opening corresponding .map/.id/.dat/.ind file missing";
                 return false;
