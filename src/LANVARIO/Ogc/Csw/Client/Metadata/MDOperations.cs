@@ -393,9 +393,9 @@ namespace LANVARIO.Ogc.Csw.Client.Metadata
             int nNumWindows = -1;
             try
             {
-                string strWinId = MapInfoCom.Eval("NumWindows()");
-                if (strWinId != null)
-                    nNumWindows = Convert.ToInt32(strWinId);
+                string strNumWindows = MapInfoCom.Eval("NumWindows()");
+                if (strNumWindows != null)
+                    nNumWindows = Convert.ToInt32(strNumWindows);
             }
             catch (Exception ex)
             {
